@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -50,6 +51,27 @@ namespace AFMFinder.Tests
         }
 
         [Fact]
+        public void SavedParametersAreEncryptedAndLoadedOnTheNextStart()
+        {
+            File.Delete("AFMFinder.xml");
+            Start();
+
+            SaveParameters("099999990", "demo", "demo-pass");
+
+            Assert.True(Get<RadioButton>("R2").Enabled);
+            var saved = XElement.Load("AFMFinder.xml").Elements().Select(e => e.Value).ToList();
+            Assert.Equal(3, saved.Count);
+            Assert.All(saved, value => Assert.Matches("^([0-9A-F]{16})+$", value));
+
+            form.Dispose();
+            Start();
+            Assert.True(Get<RadioButton>("R2").Enabled);
+            string[] shown = null;
+            Click("BParams", dialog => shown = new[] { "txtAFM", "txtUser", "txtPass" }.Select(name => dialog.Controls.Find(name, true).Single().Text).ToArray());
+            Assert.Equal(new[] { "099999990", "demo", "demo-pass" }, shown);
+        }
+
+        [Fact]
         public void AboutShowsTheProgramAndItsMaker()
         {
             Start();
@@ -81,6 +103,21 @@ namespace AFMFinder.Tests
         private T Get<T>(string name) where T : Control
         {
             return (T)form.Controls.Find(name, true).Single();
+        }
+
+        /// <summary>
+        /// Fills the TAXISNET parameters dialog and presses its OK button; no error may follow.
+        /// </summary>
+        private void SaveParameters(string afm, string user, string pass)
+        {
+            var windows = Click("BParams", dialog =>
+            {
+                dialog.Controls.Find("txtAFM", true).Single().Text = afm;
+                dialog.Controls.Find("txtUser", true).Single().Text = user;
+                dialog.Controls.Find("txtPass", true).Single().Text = pass;
+                ((Button)dialog.Controls.Find("BOK", true).Single()).PerformClick();
+            });
+            Assert.IsType<DataDlg>(Assert.Single(windows));
         }
 
         private static void Pump(int milliseconds)
