@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Configuration;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
@@ -224,7 +225,7 @@ namespace AFMFinder
         {
             try
             {
-                Process.Start(new ProcessStartInfo(Links[index]));
+                Process.Start(new ProcessStartInfo(Links[(index + Links.Count - 1) % Links.Count]));
             }
             catch
             { }
@@ -241,12 +242,12 @@ namespace AFMFinder
 
             if (IsVIES)
             {
-                request = (HttpWebRequest)WebRequest.Create("http://ec.europa.eu/taxation_customs/vies/services/checkVatService");
+                request = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["VIESService"]);
                 x.LoadXml(Properties.Resources.VIES_Request.Replace("VATNUMBER", this.txtAFM.Text));
             }
             else
             {
-                request = (HttpWebRequest)WebRequest.Create("https://www1.gsis.gr/webtax2/wsgsis/RgWsPublic/RgWsPublicPort?WSDL");
+                request = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["TAXISService"]);
                 System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls12;
                 x.LoadXml(Properties.Resources.TAXIS_Request.Replace("XXXXXXXXXX", SecurityElement.Escape(this.TAXISUser)).Replace("YYYYYYYYYY", SecurityElement.Escape(this.TAXISPass)).Replace("BBBBBBBBBB", this.TAXISAFM).Replace("AAAAAAAAAA", this.txtAFM.Text));
                 request.Headers.Add("SOAPAction", "http://gr/gsis/rgwspublic/RgWsPublic.wsdl/rgWsPublicAfmMethod");
@@ -564,7 +565,7 @@ namespace AFMFinder
                 index = 0;
                 try
                 {
-                    using (var imagestream = c.OpenRead("http://www.belnedex.gr/real_accounting_update/ads.txt"))
+                    using (var imagestream = c.OpenRead(ConfigurationManager.AppSettings["AdsList"]))
                     using (StreamReader sr = new StreamReader(imagestream))
                     {
                         while (!sr.EndOfStream)

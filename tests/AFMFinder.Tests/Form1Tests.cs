@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -7,6 +8,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
+using AFMFinder.Stubs;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -14,11 +16,17 @@ using Xunit;
 namespace AFMFinder.Tests
 {
     /// <summary>
-    /// Drives Form1 as the program does: shown, then its controls by name.
+    /// Drives Form1 as the program does: shown, then its controls by name, against the stub server
+    /// that the settings point at.
     /// </summary>
     public class Form1Tests : IDisposable
     {
         private Form1 form;
+
+        static Form1Tests()
+        {
+            StubServer.Start(new Uri(ConfigurationManager.AppSettings["VIESService"]).GetLeftPart(UriPartial.Authority) + "/");
+        }
 
         public void Dispose()
         {
@@ -72,6 +80,84 @@ namespace AFMFinder.Tests
         }
 
         [Fact]
+        public void ViesShowsAListedBusinessAndRefusesAnUnlistedOne()
+        {
+            Start();
+            Get<TextBox>("txtAFM").Text = "099999990";
+
+            Assert.Empty(Click("BSearch"));
+            Assert.Equal(new[]
+            {
+                "Α.Φ.Μ.: 099999990",
+                "ΕΠΩΝΥΜΙΑ: ΠΑΠΑΔΟΠΟΥΛΟΣ ΚΑΙ ΣΙΑ Ο.Ε.",
+                "ΤΙΤΛΟΣ ΕΠΙΧΕΙΡΗΣΗΣ: ΠΑΠΑΔΟΠΟΥΛΟΣ ΠΛΗΡΟΦΟΡΙΚΗ",
+                "ΔΙΕΥΘΥΝΣΗ: ΠΑΝΕΠΙΣΤΗΜΙΟΥ 10\n10671\nΑΘΗΝΑ",
+            }, Rows("GridMain"));
+
+            Get<TextBox>("txtAFM").Text = "011111110";
+            Assert.Equal("Ανύπαρκτο Α.Φ.Μ.", Assert.Single(Click("BSearch")).Text);
+        }
+
+        [Fact]
+        public void CopyPutsTheRowsOnTheClipboard()
+        {
+            Start();
+            Assert.False(Get<Button>("BCopy").Enabled);
+            Get<TextBox>("txtAFM").Text = "088888880";
+            Assert.Empty(Click("BSearch"));
+
+            Get<Button>("BCopy").PerformClick();
+
+            Assert.Equal("Α.Φ.Μ.: 088888880\nΕΠΩΝΥΜΙΑ: ΓΕΩΡΓΙΟΥ ΜΑΡΙΑ ΤΟΥ ΝΙΚΟΛΑΟΥ\nΔΙΕΥΘΥΝΣΗ: ΚΟΡΙΝΘΟΥ 215 26223 ΠΑΤΡΑ\n", Clipboard.GetText());
+        }
+
+        [Fact]
+        public void TaxisnetShowsAListedBusinessWithItsActivitiesAndTheServiceErrors()
+        {
+            File.Delete("AFMFinder.xml");
+            Start();
+            SaveParameters("077777770", "demo", "demo-pass");
+            Get<RadioButton>("R2").PerformClick();
+
+            Get<TextBox>("txtAFM").Text = "099999990";
+            Assert.Empty(Click("BSearch"));
+            var rows = Rows("GridMain");
+            Assert.Equal(11, rows.Length);
+            Assert.Equal("ΙΔΙΟΤΗΤΑ: ΜΗ ΦΥΣΙΚΟ ΠΡΟΣΩΠΟ", rows[0]);
+            Assert.Contains("Δ.Ο.Υ.: Δ' ΑΘΗΝΩΝ (1104)", rows);
+            Assert.Contains("ΠΕΡΙΓΡΑΦΗ ΜΟΡΦΗΣ ΜΗ Φ.Π.: Ο.Ε.", rows);
+            Assert.Contains("ΔΙΕΥΘΥΝΣΗ: ΠΑΝΕΠΙΣΤΗΜΙΟΥ 10\n10671\nΑΘΗΝΑ", rows);
+            Assert.Contains("ΗΜΕΡΟΜΗΝΙΑ ΕΝΑΡΞΗΣ: " + new DateTime(2001, 5, 14).ToString("d MMM yyyy"), rows);
+            Assert.Contains("ΚΥΡΙΑ ΔΡΑΣΤΗΡΙΟΤΗΤΑ\nΚΩΔ. 62010000 ΥΠΗΡΕΣΙΕΣ ΠΡΟΓΡΑΜΜΑΤΙΣΜΟΥ ΗΛΕΚΤΡΟΝΙΚΩΝ ΥΠΟΛΟΓΙΣΤΩΝ", rows);
+            Assert.Equal("Δευτερεύουσες Δραστηριότητες", Get<TabControl>("TC").TabPages[1].Text);
+            Assert.Equal(new[] { "ΚΩΔΙΚΟΣ 62020000 ΥΠΗΡΕΣΙΕΣ ΠΑΡΟΧΗΣ ΣΥΜΒΟΥΛΩΝ ΠΛΗΡΟΦΟΡΙΚΗΣ", "ΚΩΔΙΚΟΣ 47411000 ΛΙΑΝΙΚΟ ΕΜΠΟΡΙΟ ΗΛΕΚΤΡΟΝΙΚΩΝ ΥΠΟΛΟΓΙΣΤΩΝ" }, Rows("GridDetails"));
+
+            Get<TextBox>("txtAFM").Text = "088888880";
+            Assert.Empty(Click("BSearch"));
+            rows = Rows("GridMain");
+            Assert.Equal("ΙΔΙΟΤΗΤΑ: ΦΥΣΙΚΟ ΠΡΟΣΩΠΟ", rows[0]);
+            Assert.DoesNotContain(rows, row => row.StartsWith("ΤΙΤΛΟΣ") || row.StartsWith("ΠΕΡΙΓΡΑΦΗ"));
+            Assert.Contains("ΗΜΕΡΟΜΗΝΙΑ ΔΙΑΚΟΠΗΣ: " + new DateTime(2019, 12, 31).ToString("d MMM yyyy"), rows);
+            Assert.Empty(Rows("GridDetails"));
+
+            SaveParameters("077777770", "demo", "wrong");
+            var boxes = Click("BSearch");
+            Assert.Equal("Ο χρήστης ή ο κωδικός πρόσβασης δεν είναι σωστός.", MessageOf(Assert.Single(boxes)));
+        }
+
+        [Fact]
+        public void AdBannerShowsAnAd()
+        {
+            Start();
+            var banner = Get<PictureBox>("Pic");
+
+            for (int i = 0; i < 50 && banner.BackgroundImage == null; i++)
+                Pump(100);
+
+            Assert.NotNull(banner.BackgroundImage);
+        }
+
+        [Fact]
         public void AboutShowsTheProgramAndItsMaker()
         {
             Start();
@@ -118,6 +204,11 @@ namespace AFMFinder.Tests
                 ((Button)dialog.Controls.Find("BOK", true).Single()).PerformClick();
             });
             Assert.IsType<DataDlg>(Assert.Single(windows));
+        }
+
+        private string[] Rows(string grid)
+        {
+            return Get<DataGridView>(grid).Rows.Cast<DataGridViewRow>().Select(row => row.Cells[0].Value + " " + row.Cells[1].Value).ToArray();
         }
 
         private static void Pump(int milliseconds)
