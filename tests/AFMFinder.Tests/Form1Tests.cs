@@ -151,8 +151,7 @@ namespace AFMFinder.Tests
             Start();
             var banner = Get<PictureBox>("Pic");
 
-            for (int i = 0; i < 50 && banner.BackgroundImage == null; i++)
-                Pump(100);
+            PumpUntil(() => banner.BackgroundImage != null);
 
             Assert.NotNull(banner.BackgroundImage);
         }
@@ -183,7 +182,7 @@ namespace AFMFinder.Tests
         {
             form = new Form1();
             form.Show();
-            Pump(500);
+            PumpUntil(() => Get<TabControl>("TC").TabPages.Count == 1);
         }
 
         private T Get<T>(string name) where T : Control
@@ -211,10 +210,13 @@ namespace AFMFinder.Tests
             return Get<DataGridView>(grid).Rows.Cast<DataGridViewRow>().Select(row => row.Cells[0].Value + " " + row.Cells[1].Value).ToArray();
         }
 
-        private static void Pump(int milliseconds)
+        /// <summary>
+        /// Runs the window's messages until done, for five seconds at the most.
+        /// </summary>
+        private static void PumpUntil(Func<bool> done)
         {
             var sw = Stopwatch.StartNew();
-            while (sw.ElapsedMilliseconds < milliseconds)
+            while (!done() && sw.ElapsedMilliseconds < 5000)
             {
                 Application.DoEvents();
                 Thread.Sleep(10);
