@@ -112,8 +112,8 @@ namespace AFMFinder
                         index++;
                         if (index == Images.Count) index = 0;
 
-                        //dispose of the previous image
-                        image?.Dispose();
+                        //dispose of the previous image once the next one is shown
+                        var previous = image;
                         image = null;
 
                         if (buffer != null)
@@ -124,11 +124,13 @@ namespace AFMFinder
                         else
                         {
                             this.Invoke(EndInvoke);
+                            previous?.Dispose();
                             this.stage2 = true;
                             break;
                         }
 
                         this.Invoke(EndInvoke);
+                        previous?.Dispose();
 
                         //stay on this image for at least 5 seconds
                     }

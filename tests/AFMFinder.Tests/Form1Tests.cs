@@ -154,6 +154,13 @@ namespace AFMFinder.Tests
             PumpUntil(() => banner.BackgroundImage != null);
 
             Assert.NotNull(banner.BackgroundImage);
+
+            //the next ad comes after 5 s; until the window takes it, it can still paint the one it shows
+            var first = banner.BackgroundImage;
+            Thread.Sleep(6000);
+            Assert.True(first.Width > 0);
+            PumpUntil(() => banner.BackgroundImage != first);
+            Assert.NotNull(banner.BackgroundImage);
         }
 
         [Fact]
