@@ -28,7 +28,7 @@ namespace AFMFinder
         private List<string> Images = new List<string>();
         private List<string> Links = new List<string>();
         private Image image;
-        private bool stage2 = true;
+        private bool skipWait = true;
         private bool TAXISAllowded;
         private TabPage TabDetails;
 
@@ -90,7 +90,7 @@ namespace AFMFinder
 
             Task.Factory.StartNew(() =>
             {
-                var EndInvoke = new SetImageDelegate(SetImage);
+                var setImage = new SetImageDelegate(SetImage);
 
                 while (true)
                 {
@@ -101,11 +101,11 @@ namespace AFMFinder
                         //start a timer for 5 seconds so as to allow the user a chance to click the ad
                         Stopwatch sw = new Stopwatch();
                         sw.Start();
-                        while (sw.Elapsed < TimeSpan.FromSeconds(5) && !stage2)
+                        while (sw.Elapsed < TimeSpan.FromSeconds(5) && !skipWait)
                             Thread.Sleep(100);
 
                         sw.Stop();
-                        stage2 = false;
+                        skipWait = false;
 
                         //get the next image
                         var buffer = GetImage(index);
@@ -123,13 +123,13 @@ namespace AFMFinder
                         }
                         else
                         {
-                            this.Invoke(EndInvoke);
+                            this.Invoke(setImage);
                             previous?.Dispose();
-                            this.stage2 = true;
+                            this.skipWait = true;
                             break;
                         }
 
-                        this.Invoke(EndInvoke);
+                        this.Invoke(setImage);
                         previous?.Dispose();
 
                         //stay on this image for at least 5 seconds
