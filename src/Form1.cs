@@ -29,7 +29,7 @@ namespace AFMFinder
         private List<string> Links = new List<string>();
         private Image image;
         private bool skipWait = true;
-        private bool TAXISAllowded;
+        private bool TAXISAllowed;
         private TabPage TabDetails;
 
         private IContainer components;
@@ -62,7 +62,7 @@ namespace AFMFinder
         {
             InitializeComponent();
             CryptoKey = GetCryptoKey();
-            this.TAXISAllowded = Environment.OSVersion.Version.Major >= 6;
+            this.TAXISAllowed = Environment.OSVersion.Version.Major >= 6;
         }
 
         #endregion Constructors
@@ -151,11 +151,11 @@ namespace AFMFinder
                 R2.Enabled = false;
             }
             else
-                R2.Enabled = this.TAXISAllowded && ValidAFM(TAXISAFM) && TAXISUser.Length > 0 && TAXISPass.Length >0;
+                R2.Enabled = this.TAXISAllowed && ValidAFM(TAXISAFM) && TAXISUser.Length > 0 && TAXISPass.Length >0;
 
             if (!R2.Enabled)
                  TAXISPass = TAXISAFM = TAXISUser = "";
-            if (!this.TAXISAllowded)
+            if (!this.TAXISAllowed)
                 BParams.Enabled = false;
         }
 
