@@ -200,7 +200,7 @@ namespace AFMFinder
             this.Close();
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void BSearch_Click(object sender, EventArgs e)
         {
             if (!ValidAFM(this.txtAFM.Text))
             {
@@ -766,7 +766,7 @@ namespace AFMFinder
             this.BSearch.Size = new Size(27, 27);
             this.BSearch.TabIndex = 2;
             this.BSearch.UseVisualStyleBackColor = true;
-            this.BSearch.Click += new EventHandler(this.button1_Click);
+            this.BSearch.Click += new EventHandler(this.BSearch_Click);
             //
             // BExit
             //
