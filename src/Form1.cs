@@ -161,7 +161,7 @@ namespace AFMFinder
 
         private void AFM_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (!char.IsDigit(e.KeyChar) && e.KeyChar != 8) e.Handled = true;
+            if (!char.IsDigit(e.KeyChar) && e.KeyChar != (char)Keys.Back) e.Handled = true;
         }
 
         private void BParams_Click(object sender, EventArgs e)
