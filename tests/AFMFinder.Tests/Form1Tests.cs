@@ -160,6 +160,7 @@ namespace AFMFinder.Tests
             Thread.Sleep(6000);
             Assert.True(first.Width > 0);
             PumpUntil(() => banner.BackgroundImage != first);
+            Assert.NotSame(first, banner.BackgroundImage);
             Assert.NotNull(banner.BackgroundImage);
         }
 
